@@ -10,7 +10,7 @@ namespace Biblioteca
     /// Downloads a dispatch PDF by posting credentials as JSON and streaming the response into
     /// "&lt;despacho&gt;.pdf" inside an existing folder.
     /// </summary>
-    public class GenerarPDF
+    public class GenerarPDF : GenerarPDF.IGetPDF
     {
         public interface IGetPDF
         {
@@ -25,7 +25,7 @@ namespace Biblioteca
         {
             try
             {
-                string endpoint = "https://api.pdfservice.example/pdfs";
+                string endpoint = Environment.GetEnvironmentVariable("ENDPOINT_PDF") ?? "https://api.pdfservice.example/pdfs";
                 // OR-ing keeps any protocols already enabled process-wide while adding TLS 1.2 for
                 // this endpoint.
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
