@@ -33,24 +33,20 @@ namespace ServicioPDF
         {
             var respuesta = contexto.Response;
             byte[] cuerpo = new byte[0];
-            try
+            if (contexto.Request.HttpMethod != "POST") { respuesta.StatusCode = 405; }
+            else
             {
-                if (contexto.Request.HttpMethod != "POST") { respuesta.StatusCode = 405; }
+                var json = JObject.Parse(new StreamReader(contexto.Request.InputStream).ReadToEnd());
+                string nro = (string)json["NroDespacho"];
+                var login = json["Login"] as JObject;
+                if (string.IsNullOrEmpty(nro)) { respuesta.StatusCode = 400; }
+                else if (login == null || string.IsNullOrEmpty((string)login["Username"]) || string.IsNullOrEmpty((string)login["Password"])) { respuesta.StatusCode = 401; }
                 else
                 {
-                    var json = JObject.Parse(new StreamReader(contexto.Request.InputStream).ReadToEnd());
-                    string nro = (string)json["NroDespacho"];
-                    var login = json["Login"] as JObject;
-                    if (string.IsNullOrEmpty(nro)) { respuesta.StatusCode = 400; }
-                    else if (login == null || string.IsNullOrEmpty((string)login["Username"]) || string.IsNullOrEmpty((string)login["Password"])) { respuesta.StatusCode = 401; }
-                    else
-                    {
-                        respuesta.ContentType = "application/pdf";
-                        cuerpo = Pdf(nro);
-                    }
+                    respuesta.ContentType = "application/pdf";
+                    cuerpo = Pdf(nro);
                 }
             }
-            catch (Exception) { respuesta.StatusCode = 400; }
             respuesta.ContentLength64 = cuerpo.Length;
             respuesta.OutputStream.Write(cuerpo, 0, cuerpo.Length);
             respuesta.Close();
