@@ -41,24 +41,24 @@ namespace Biblioteca
                 {
                     streamWriter.Write(jsonObj);
                 }
-                // The folder is checked after the body is sent, so a bad path still leaves the
-                // request written but never read.
+                // The folder is checked after the body is sent, so a bad path aborts the request
+                // written but never read, which would otherwise keep its connection.
                 string directory = directorio;
                 string file = String.Empty;
                 if(VerificarPath(directory))
                 {
                     file = Path.Combine(directory, (despacho + ".pdf"));
                 }
-                else { throw new Exception("La ruta indicada no es válida o no existe"); }
+                else { request.Abort(); throw new Exception("La ruta indicada no es válida o no existe"); }
 
                 // A non-success status makes GetResponse throw, so the status check below only
                 // sees statuses that did not throw.
                 var httpResponse = (HttpWebResponse)request.GetResponse();
 
+                // FileMode.Create overwrites an existing file with the same dispatch number.
                 using (Stream stream = httpResponse.GetResponseStream())
+                using (FileStream fileStream = new FileStream(file, FileMode.Create, FileAccess.Write))
                 {
-                    // FileMode.Create overwrites an existing file with the same dispatch number.
-                    FileStream fileStream = new FileStream(file, FileMode.Create, FileAccess.Write);
 
                     byte[] buffer = new Byte[100 * 1024];
 
@@ -91,7 +91,7 @@ namespace Biblioteca
         {
             try
             {
-                var ps = new ObjetoJson(despacho, false, "YOUR_USERNAME", "YOUR_PASSWORD");
+                var ps = new ObjetoJson(despacho, false, Environment.GetEnvironmentVariable("USUARIO_PDF"), Environment.GetEnvironmentVariable("CLAVE_PDF"));
                 return JsonConvert.SerializeObject(ps);
             }
             catch(Exception exc)

@@ -18,6 +18,8 @@ namespace Biblioteca
             libre.Stop();
             ServicioPDF.Servidor.Iniciar(url);
             Environment.SetEnvironmentVariable("ENDPOINT_PDF", url + "pdfs");
+            Environment.SetEnvironmentVariable("USUARIO_PDF", "usuario");
+            Environment.SetEnvironmentVariable("CLAVE_PDF", "clave");
         }
 
         private readonly string carpeta = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
@@ -53,8 +55,14 @@ namespace Biblioteca
         public void CarpetaInexistenteDevuelveFalse()
         {
             string inexistente = Path.Combine(carpeta, "no-existe");
-            Assert.False(Obtener("12345", inexistente));
+            var reloj = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < 3; i++)
+            {
+                Assert.False(Obtener("12345", inexistente));
+            }
             Assert.False(Directory.Exists(inexistente));
+            Assert.True(Obtener("12345", carpeta));
+            Assert.True(reloj.Elapsed < TimeSpan.FromSeconds(30));
         }
 
         [Fact]
