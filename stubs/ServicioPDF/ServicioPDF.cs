@@ -40,8 +40,7 @@ namespace ServicioPDF
                 string nro = (string)json["NroDespacho"];
                 var login = json["Login"] as JObject;
                 if (string.IsNullOrEmpty(nro)) { respuesta.StatusCode = 400; }
-                else if (login == null || string.IsNullOrEmpty((string)login["Username"]) || string.IsNullOrEmpty((string)login["Password"])) { respuesta.StatusCode = 401; }
-                else if ((string)login["Username"] != Environment.GetEnvironmentVariable("USUARIO_PDF") || (string)login["Password"] != Environment.GetEnvironmentVariable("CLAVE_PDF")) { respuesta.StatusCode = 401; }
+                else if (login == null || string.IsNullOrEmpty((string)login["Username"]) || (string)login["Username"] != Environment.GetEnvironmentVariable("USUARIO_PDF") || (string)login["Password"] != Environment.GetEnvironmentVariable("CLAVE_PDF")) { respuesta.StatusCode = 401; }
                 else
                 {
                     respuesta.ContentType = "application/pdf";
