@@ -43,11 +43,10 @@ namespace Biblioteca
                 }
                 // The folder is checked after the body is sent, so a bad path aborts the request
                 // written but never read, which would otherwise keep its connection.
-                string directory = directorio;
                 string file = String.Empty;
-                if(VerificarPath(directory))
+                if(VerificarPath(directorio))
                 {
-                    file = Path.Combine(directory, (despacho + ".pdf"));
+                    file = Path.Combine(directorio, (despacho + ".pdf"));
                 }
                 else { request.Abort(); throw new Exception("La ruta indicada no es válida o no existe"); }
 
