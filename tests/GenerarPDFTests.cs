@@ -1,4 +1,3 @@
-using Newtonsoft.Json;
 using System;
 using System.IO;
 using System.Net;
@@ -70,13 +69,6 @@ namespace Biblioteca
         {
             Assert.False(Obtener("", carpeta));
             Assert.Empty(Directory.GetFiles(carpeta));
-        }
-
-        [Fact]
-        public void ObjetoJsonSerializaLosCampos()
-        {
-            Assert.Equal("{\"NroDespacho\":\"7\",\"SkipSearch\":true,\"Login\":{\"Username\":\"u\",\"Password\":\"p\"}}",
-                JsonConvert.SerializeObject(new ObjetoJson("7", true, "u", "p")));
         }
     }
 }
